@@ -10,7 +10,7 @@ namespace Installer
 	/// </summary>
 	public enum Product
 	{
-		PKICo,
+		DalnoBex,
 		BankCyleria,
 		Notary
 	}
