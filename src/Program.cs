@@ -70,6 +70,12 @@ namespace Installer
                     installer.pictureBox.Image = Properties.Resources.NotaryImage;
                     break;
             }
+            // The APPINFO_PATH setting points the installer at another AppInfo.xml (a URL or a file path).
+            string appInfoPath = Environment.GetEnvironmentVariable("APPINFO_PATH");
+            if (!string.IsNullOrEmpty(appInfoPath))
+            {
+                installer.dataConfig.xml_AppInfoPath = appInfoPath;
+            }
             // The edition paths name WOW6432Node, the 32-bit view on 64-bit Windows; on a 32-bit
             // system that segment is removed so the key sits directly under SOFTWARE.
             if (!Environment.Is64BitOperatingSystem)
