@@ -542,7 +542,11 @@ namespace Installer
                             }
 
                             if (ret == DialogResult.Ignore) continue;
-                            if (ret == DialogResult.Abort) break;
+                            if (ret == DialogResult.Abort)
+                            {
+                                this.DialogResult = DialogResult.Abort;
+                                break;
+                            }
 
                             installCount++;
                             totalProgress.Invoke(new ProgressBarAdvancer(movePb), totalProgress, 1);
