@@ -557,6 +557,10 @@ namespace Installer
                         overallProgress.Invoke(new ProgressBarAdvancer(movePb), overallProgress, 1);
                         break;
                     }
+                    catch (ThreadAbortException)
+                    {
+                        throw;
+                    }
                     catch (Exception exc)
                     {
                         if (exc.Message == "XML has changed")
