@@ -23,6 +23,12 @@ namespace Installer.Tests
         protected readonly string dir = Path.Combine(Path.GetTempPath(), "installer-tests-" + Guid.NewGuid().ToString("N")) + "/";
         protected readonly string dst;
         protected List<string> Boxes = new List<string>();
+        /// <summary>
+        /// The test's forms and those of this thread seen open, disposed after the test: a window whose
+        /// list never loaded goes on retrying, and a form left to the finalizer lays out its owner
+        /// after GDI+ is shut down, which crashes the run.
+        /// </summary>
+        protected readonly List<Form> forms = new List<Form>();
         private readonly string path = Environment.GetEnvironmentVariable("PATH");
 
         protected Fixture()
@@ -34,8 +40,9 @@ namespace Installer.Tests
             Record("shutdown");
         }
 
-        public virtual void Dispose()
+        public void Dispose()
         {
+            forms.AsEnumerable().Reverse().ToList().ForEach(form => form.Dispose());
             Environment.SetEnvironmentVariable("PATH", path);
             Directory.Delete(dir, true);
             Registry.LocalMachine.DeleteSubKeyTree(Reg, false);
@@ -87,7 +94,9 @@ namespace Installer.Tests
         {
             var doc = new XmlDocument();
             doc.LoadXml("<t>" + xml + "</t>");
-            return new InstallProgress(dst, Reg, doc.DocumentElement, apps.Select(a => "/t/" + a).ToArray());
+            var dialog = new InstallProgress(dst, Reg, doc.DocumentElement, apps.Select(a => "/t/" + a).ToArray());
+            forms.Add(dialog);
+            return dialog;
         }
 
         protected DialogResult Install(InstallProgress dialog, Func<string, string> answer = null, Func<bool> step = null)
@@ -130,6 +139,7 @@ namespace Installer.Tests
             var answers = new Timer { Interval = 50 };
             answers.Tick += (s, e) =>
             {
+                forms.AddRange(Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).Except(forms).ToList());
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible).ToList())
                 {
                     if (!answered.Add(box))

@@ -10,15 +10,6 @@ namespace Installer.Tests
 {
     public class InstallerTests : Fixture
     {
-        private readonly List<Installer> windows = new List<Installer>();
-
-        public override void Dispose()
-        {
-            // A window whose list never loaded goes on retrying until it is disposed.
-            windows.ForEach(window => window.Dispose());
-            base.Dispose();
-        }
-
         /// <summary>The window as Program.Main fills it, reading &lt;t&gt;xml&lt;/t&gt; from AppInfo.xml.</summary>
         private Installer Window(string xml)
         {
@@ -28,7 +19,7 @@ namespace Installer.Tests
             window.dataConfig.xml_AppInfoPath = dir + "AppInfo.xml";
             window.dataConfig.defaultReg = Reg;
             window.dataConfig.installPath = dst;
-            windows.Add(window);
+            forms.Add(window);
             return window;
         }
 
