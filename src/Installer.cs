@@ -104,6 +104,11 @@ namespace Installer
                 }
                 for (int i = 0; i < array.Length; i++)
                 {
+                    // A comment or text under the root names no program.
+                    if (this.rootNode.ChildNodes[i].NodeType != XmlNodeType.Element)
+                    {
+                        continue;
+                    }
                     array[i] = this.rootNode.ChildNodes[i].Name;
                     // SelectSingleNode by name returns the first child with that name, so children
                     // with duplicate names all map to the first one.

@@ -66,7 +66,7 @@ namespace Installer.Tests
         [Fact]
         public void ListsATickedRowPerChildWithFileExe()
         {
-            var window = Window("<A Name='App A'><FileExe>a.exe</FileExe></A><B Name=''><FileExe>b.exe</FileExe></B><C><FileExe>c.exe</FileExe></C><D Name='No exe'/>");
+            var window = Window("<A Name='App A'><FileExe>a.exe</FileExe></A><!-- a comment --><B Name=''><FileExe>b.exe</FileExe></B><C><FileExe>c.exe</FileExe></C><D Name='No exe'/>");
 
             Show(() => window.ShowDialog(), step: () =>
             {
