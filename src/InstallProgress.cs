@@ -609,7 +609,7 @@ namespace Installer
 
                 Process pr = new Process();
                 pr.StartInfo.FileName = "sc.exe";
-                pr.StartInfo.Arguments = "create \"" + serviceDesc + "\" start=auto binpath= \"\\\"" + filePath.Replace("\"", "") + "\\\"\" depend= BFE";
+                pr.StartInfo.Arguments = "create \"" + serviceDesc + "\" start= auto binpath= \"\\\"" + filePath.Replace("\"", "") + "\\\"\" depend= BFE";
                 pr.Start();
                 pr.WaitForExit();
             }

@@ -111,7 +111,7 @@ namespace Installer.Tests
             var dialog = Dialog("<App>" + Item("file", Serve("svc.txt", "s"), "include='service'") + "</App>", "App");
 
             Assert.Equal(DialogResult.OK, Install(dialog));
-            Assert.Equal("create\nsvc.txt\nstart=auto\nbinpath=\n\"" + dst + "App\\svc.txt\"\ndepend=\nBFE\n", Log("sc.exe"));
+            Assert.Equal("create\nsvc.txt\nstart=\nauto\nbinpath=\n\"" + dst + "App\\svc.txt\"\ndepend=\nBFE\n", Log("sc.exe"));
         }
 
         [Theory]
