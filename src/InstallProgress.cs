@@ -722,7 +722,8 @@ namespace Installer
         {
             if(!inInstall)
             {
-                DialogResult = DialogResult.OK;
+                if (DialogResult != DialogResult.Abort)
+                    DialogResult = DialogResult.OK;
                 Close();
             }
         }
