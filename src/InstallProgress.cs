@@ -12,6 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace Installer
 {
@@ -199,7 +200,7 @@ namespace Installer
                     currentApp.DisplayName = node.Attributes["key"] == null ? currentApp.AppName : node.Attributes["key"].Value;
                     currentApp.RegistryKeyPath = node.Attributes["uninstall"] == null ? defaultReg + currentApp.AppName : node.Attributes["uninstall"].Value;
                     if (!Environment.Is64BitOperatingSystem)
-                        currentApp.RegistryKeyPath = currentApp.RegistryKeyPath.Replace("SOFTWARE\\Wow6432Node", "");
+                        currentApp.RegistryKeyPath = Regex.Replace(currentApp.RegistryKeyPath, @"\\Wow6432Node", "", RegexOptions.IgnoreCase);
                     currentApp.HelpText = node.SelectSingleNode("serial") == null ? "" : node.SelectSingleNode("serial").InnerText;
 
                     currentApp.TargetDirectory = installPath + (node.Attributes["destination_folder"] == null ? currentApp.AppName : node.Attributes["destination_folder"].Value) + "\\";
