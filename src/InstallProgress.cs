@@ -613,6 +613,7 @@ namespace Installer
                 pr.StartInfo.Arguments = "create \"" + serviceDesc + "\" start= auto binpath= \"\\\"" + filePath.Replace("\"", "") + "\\\"\" depend= BFE";
                 pr.Start();
                 pr.WaitForExit();
+                pr.Dispose();
             }
             catch { }
         }
@@ -703,6 +704,7 @@ namespace Installer
                 pr.StartInfo.Verb = "runas";
                 pr.Start();
                 pr.WaitForExit();
+                pr.Dispose();
             }
             catch { }
         }
