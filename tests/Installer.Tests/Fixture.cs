@@ -42,6 +42,18 @@ namespace Installer.Tests
 
         public void Dispose()
         {
+            // An Abort closes the dialog while its install thread still runs, and under Mono the thread's
+            // late updates of the closed dialog fail with a box: answer it here, not in the next test.
+            FieldInfo thread = typeof(InstallProgress).GetField("installThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            DateTime until = DateTime.Now.AddSeconds(30);
+            Show(() =>
+            {
+                while (forms.OfType<InstallProgress>().Any(f => ((System.Threading.Thread)thread.GetValue(f))?.IsAlive == true) && DateTime.Now < until)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+            });
             forms.AsEnumerable().Reverse().ToList().ForEach(form => form.Dispose());
             Environment.SetEnvironmentVariable("PATH", path);
             Directory.Delete(dir, true);
