@@ -45,15 +45,7 @@ namespace Installer.Tests
             // An Abort closes the dialog while its install thread still runs, and under Mono the thread's
             // late updates of the closed dialog fail with a box: answer it here, not in the next test.
             FieldInfo thread = typeof(InstallProgress).GetField("installThread", BindingFlags.NonPublic | BindingFlags.Instance);
-            DateTime until = DateTime.Now.AddSeconds(30);
-            Show(() =>
-            {
-                while (forms.OfType<InstallProgress>().Any(f => ((System.Threading.Thread)thread.GetValue(f))?.IsAlive == true) && DateTime.Now < until)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
-                }
-            });
+            Pump(30, () => !forms.OfType<InstallProgress>().Any(f => ((System.Threading.Thread)thread.GetValue(f))?.IsAlive == true));
             forms.AsEnumerable().Reverse().ToList().ForEach(form => form.Dispose());
             Environment.SetEnvironmentVariable("PATH", path);
             Directory.Delete(dir, true);
@@ -123,13 +115,13 @@ namespace Installer.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
-        /// <summary>Answers the message boxes that show in the next seconds.</summary>
-        protected void Pump(double seconds)
+        /// <summary>Answers the message boxes that show in the next seconds, or until done returns true.</summary>
+        protected void Pump(double seconds, Func<bool> done = null)
         {
             DateTime until = DateTime.Now.AddSeconds(seconds);
             Show(() =>
             {
-                while (DateTime.Now < until)
+                while (DateTime.Now < until && (done == null || !done()))
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(20);
