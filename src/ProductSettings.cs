@@ -1,8 +1,3 @@
-using System.IO;
-using System.IO.Compression;
-using System.Windows.Forms;
-using File = System.IO.File;
-
 namespace Installer
 {
 	/// <summary>
