@@ -39,33 +39,33 @@ namespace Installer
 
         private void btn_Install_Click(object sender, System.EventArgs e)
         {
-            int num = 0;
+            int checkedCount = 0;
             // Counts checked rows first so the array holds exactly the selected programs, in row
             // order.
             for (int i = 0; i < appTable.Rows.Count; i++)
             {
                 if ((bool)appTable.Rows[i].Cells[0].Value)
                 {
-                    num++;
+                    checkedCount++;
                 }
             }
             // With nothing checked, clicking Install does nothing.
-            if (num > 0)
+            if (checkedCount > 0)
             {
-                string[] array = new string[num];
-                int num2 = 0;
-                int num3 = 0;
-                while (num2 < appTable.Rows.Count)
+                string[] appPaths = new string[checkedCount];
+                int row = 0;
+                int index = 0;
+                while (row < appTable.Rows.Count)
                 {
-                    if ((bool)appTable.Rows[num2].Cells[0].Value)
+                    if ((bool)appTable.Rows[row].Cells[0].Value)
                     {
                         // Column 3 is the hidden path column, holding the node path such as
                         // "Root/AppA" built in ReadData.
-                        array[num3++] = (string)appTable.Rows[num2].Cells[3].Value;
+                        appPaths[index++] = (string)appTable.Rows[row].Cells[3].Value;
                     }
-                    num2++;
+                    row++;
                 }
-                InstallProgress installProgress = new InstallProgress(this.txt_InstallPath.Text, this.dataConfig.defaultReg, this.rootNode, array);
+                InstallProgress installProgress = new InstallProgress(this.txt_InstallPath.Text, this.dataConfig.defaultReg, this.rootNode, appPaths);
                 if (installProgress.ShowDialog() == DialogResult.OK)
                 {
                     if (MessageBox.Show("안전한 설치를 위해 종료 후 다시 시작해주세요.\r\n지금 다시 시작하시겠습니까?", "안전한 설치를 위해", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -91,43 +91,43 @@ namespace Installer
                 xmlDoc.Load(dataConfig.xml_AppInfoPath);
                 rootNode = xmlDoc.SelectSingleNode(dataConfig.xml_Root);
             }
-            catch (Exception value)
+            catch (Exception ex)
             {
-                MessageBox.Show(value.Message, "데이터 불러오기 오류", MessageBoxButtons.OK);
+                MessageBox.Show(ex.Message, "데이터 불러오기 오류", MessageBoxButtons.OK);
             }
             if (rootNode != null)
             {
-                string[] array = new string[rootNode.ChildNodes.Count];
-                if (array.Length == 0)
+                string[] childNames = new string[rootNode.ChildNodes.Count];
+                if (childNames.Length == 0)
                 {
                     return false;
                 }
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < childNames.Length; i++)
                 {
                     // A comment or text under the root names no program.
                     if (this.rootNode.ChildNodes[i].NodeType != XmlNodeType.Element)
                     {
                         continue;
                     }
-                    array[i] = this.rootNode.ChildNodes[i].Name;
+                    childNames[i] = this.rootNode.ChildNodes[i].Name;
                     // SelectSingleNode by name returns the first child with that name, so children
                     // with duplicate names all map to the first one.
-                    XmlNode xmlNode = this.rootNode.SelectSingleNode(array[i]);
-                    string text = ((xmlNode.Attributes["Name"] == null) ? "" : xmlNode.Attributes["Name"].Value);
+                    XmlNode appNode = this.rootNode.SelectSingleNode(childNames[i]);
+                    string name = appNode.Attributes["Name"] == null ? "" : appNode.Attributes["Name"].Value;
                     // A missing or empty Name attribute falls back to the element name.
-                    if (text == "")
+                    if (name == "")
                     {
-                        text = array[i];
+                        name = childNames[i];
                     }
-                    XmlNode xmlNode2 = xmlNode.SelectSingleNode("FileExe");
+                    XmlNode fileExeNode = appNode.SelectSingleNode("FileExe");
                     // Children without a FileExe node are not listed.
-                    if (xmlNode2 != null)
+                    if (fileExeNode != null)
                     {
                         this.appTable.Rows.Add();
                         this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[0].Value = true;
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[1].Value = text;
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[2].Value = xmlNode2.InnerText;
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[3].Value = dataConfig.xml_Root + "/" + array[i];
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[1].Value = name;
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[2].Value = fileExeNode.InnerText;
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[3].Value = dataConfig.xml_Root + "/" + childNames[i];
                     }
                 }
                 return true;
