@@ -44,7 +44,7 @@ namespace Installer
             // order.
             for (int i = 0; i < appTable.Rows.Count; i++)
             {
-                if ((bool)appTable.Rows[i].Cells[0].Value)
+                if ((bool)appTable.Rows[i].Cells[col_Check.Index].Value)
                 {
                     checkedCount++;
                 }
@@ -57,11 +57,11 @@ namespace Installer
                 int index = 0;
                 while (row < appTable.Rows.Count)
                 {
-                    if ((bool)appTable.Rows[row].Cells[0].Value)
+                    if ((bool)appTable.Rows[row].Cells[col_Check.Index].Value)
                     {
-                        // Column 3 is the hidden path column, holding the node path such as
-                        // "Root/AppA" built in ReadData.
-                        appPaths[index++] = (string)appTable.Rows[row].Cells[3].Value;
+                        // The hidden path column holds the node path such as "Root/AppA" built in
+                        // ReadData.
+                        appPaths[index++] = (string)appTable.Rows[row].Cells[col_Path.Index].Value;
                     }
                     row++;
                 }
@@ -124,10 +124,10 @@ namespace Installer
                     if (fileExeNode != null)
                     {
                         this.appTable.Rows.Add();
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[0].Value = true;
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[1].Value = name;
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[2].Value = fileExeNode.InnerText;
-                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[3].Value = dataConfig.xml_Root + "/" + childNames[i];
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[col_Check.Index].Value = true;
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[col_Name.Index].Value = name;
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[col_File.Index].Value = fileExeNode.InnerText;
+                        this.appTable.Rows[this.appTable.Rows.Count - 1].Cells[col_Path.Index].Value = dataConfig.xml_Root + "/" + childNames[i];
                     }
                 }
                 return true;
