@@ -29,7 +29,7 @@ namespace Installer
             this.lbl_InstallPath = new System.Windows.Forms.Label();
             this.txt_InstallPath = new System.Windows.Forms.TextBox();
             this.lbl_agree = new System.Windows.Forms.LinkLabel();
-            this.progress = new System.Windows.Forms.Timer(this.components);
+            this.retryTimer = new System.Windows.Forms.Timer(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.appTable)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox)).BeginInit();
             this.SuspendLayout();
@@ -172,10 +172,10 @@ namespace Installer
             this.lbl_agree.Text = "사용권 계약에 동의합니다.";
             this.lbl_agree.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lbl_agree_LinkClicked);
             // 
-            // progress
+            // retryTimer
             // 
-            this.progress.Interval = 2500;
-            this.progress.Tick += new System.EventHandler(this.progress_Tick);
+            this.retryTimer.Interval = 2500;
+            this.retryTimer.Tick += new System.EventHandler(this.retryTimer_Tick);
             // 
             // Installer
             // 
@@ -217,6 +217,6 @@ namespace Installer
         private System.Windows.Forms.DataGridViewTextBoxColumn col_Name;
         private System.Windows.Forms.DataGridViewTextBoxColumn col_File;
         private System.Windows.Forms.DataGridViewTextBoxColumn col_Path;
-        private System.Windows.Forms.Timer progress;
+        private System.Windows.Forms.Timer retryTimer;
     }
 }

@@ -28,7 +28,7 @@ namespace Installer
             // retry is pending at a time.
             if (!ReadData())
             {
-                progress.Start();
+                retryTimer.Start();
             }
         }
 
@@ -83,7 +83,7 @@ namespace Installer
         /// </summary>
         private bool ReadData()
         {
-            progress.Stop();
+            retryTimer.Stop();
             rootNode = null;
             try
             {
@@ -148,11 +148,11 @@ namespace Installer
             Process.Start(dataConfig.agreementLink);
         }
 
-        private void progress_Tick(object sender, EventArgs e)
+        private void retryTimer_Tick(object sender, EventArgs e)
         {
             if (!ReadData())
             {
-                progress.Start();
+                retryTimer.Start();
             }
         }
     }
