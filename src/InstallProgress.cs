@@ -366,7 +366,6 @@ namespace Installer
         {
             int installCount = 0;
             inInstall = true;
-            string regPath = installPath;
             if (!Directory.Exists(installPath))
                 Directory.CreateDirectory(installPath);
 
@@ -473,7 +472,7 @@ namespace Installer
                                     {
                                         sourceFile = node.SourceUrl;
                                         string filename = Path.GetFileName(sourceFile);
-                                        string dstFilename = regPath + filename;
+                                        string dstFilename = installPath + filename;
 
                                         if (File.Exists(dstFilename))
                                         {
@@ -508,7 +507,7 @@ namespace Installer
                                 {
                                     sourceFile = node.SourceUrl;
                                     string filename = Path.GetFileName(sourceFile);
-                                    string dstFilename = regPath + filename;
+                                    string dstFilename = installPath + filename;
 
                                     if (File.Exists(dstFilename))
                                     {
