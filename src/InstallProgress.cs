@@ -213,8 +213,8 @@ namespace Installer
                         currentApp.UsesFileList = true;
                         foreach (XmlNode include in node.SelectNodes("include"))
                         {
-                            InstallItem knode = new InstallItem();
-                            knode.SourceUrl = "";
+                            InstallItem item = new InstallItem();
+                            item.SourceUrl = "";
                             
                             if (include.Attributes["platforms"] != null)
                             {
@@ -222,54 +222,54 @@ namespace Installer
                                 {
                                     case "x64":
                                         if (Environment.Is64BitOperatingSystem)
-                                            knode.SourceUrl = include.InnerText;
+                                            item.SourceUrl = include.InnerText;
                                         break;
                                         
                                     case "x86":
                                     case "32bit":
                                         if (!Environment.Is64BitOperatingSystem)
-                                            knode.SourceUrl = include.InnerText;
+                                            item.SourceUrl = include.InnerText;
                                         break;
 
                                     default:
-                                        knode.SourceUrl = include.InnerText;
+                                        item.SourceUrl = include.InnerText;
                                         break;
                                 }
                             }
                             else
                             {
-                                knode.SourceUrl = include.InnerText;
+                                item.SourceUrl = include.InnerText;
                             }
 
-                            if (knode.SourceUrl != "")
+                            if (item.SourceUrl != "")
                             {
-                                knode.ExpectedHash = include.Attributes["hash"].Value;
-                                knode.Arguments = "";
+                                item.ExpectedHash = include.Attributes["hash"].Value;
+                                item.Arguments = "";
                                 if (include.Attributes["destination_subfolder"] != null)
                                 {
-                                    knode.SubFolder = include.Attributes["destination_subfolder"].Value;
+                                    item.SubFolder = include.Attributes["destination_subfolder"].Value;
                                 }
 
                                 if (include.Attributes["type"] != null)
                                 {
                                     if (include.Attributes["type"].Value == "msi")
-                                        knode.Kind = InstallType.msi;
+                                        item.Kind = InstallType.msi;
                                     else
                                     {
-                                        knode.Kind = InstallType.exe;
+                                        item.Kind = InstallType.exe;
                                         string[] stropts = include.Attributes["type"].Value.Split(';');
                                         if (stropts.Length > 1)
-                                            knode.Arguments = stropts[1];
+                                            item.Arguments = stropts[1];
                                     }
                                 }
-                                else if (Path.GetExtension(knode.SourceUrl) == ".msi")
-                                    knode.Kind = InstallType.msi;
+                                else if (Path.GetExtension(item.SourceUrl) == ".msi")
+                                    item.Kind = InstallType.msi;
                                 else
-                                    knode.Kind = InstallType.exe;
+                                    item.Kind = InstallType.exe;
 
-                                knode.Size = include.Attributes["size"] == null ? 0 : Convert.ToInt64(include.Attributes["size"].Value);
-                                currentApp.TotalSize += knode.Size;
-                                currentApp.Items.Add(knode);
+                                item.Size = include.Attributes["size"] == null ? 0 : Convert.ToInt64(include.Attributes["size"].Value);
+                                currentApp.TotalSize += item.Size;
+                                currentApp.Items.Add(item);
                             }
                         }
                     }
@@ -278,10 +278,10 @@ namespace Installer
                         currentApp.UsesFileList = false;
                         foreach (XmlNode file in node.SelectNodes("file"))
                         {
-                            InstallItem knode = new InstallItem();
-                            knode.SourceUrl = "";
-                            knode.CertStore = file.Attributes["store"] == null ? null : file.Attributes["store"].Value;
-                            knode.CertPassword = file.Attributes["password"] == null ? null : file.Attributes["password"].Value;
+                            InstallItem item = new InstallItem();
+                            item.SourceUrl = "";
+                            item.CertStore = file.Attributes["store"] == null ? null : file.Attributes["store"].Value;
+                            item.CertPassword = file.Attributes["password"] == null ? null : file.Attributes["password"].Value;
                             
                             if (file.Attributes["platforms"] != null)
                             {
@@ -289,62 +289,62 @@ namespace Installer
                                 {
                                     case "x64":
                                         if (Environment.Is64BitOperatingSystem)
-                                            knode.SourceUrl = file.InnerText;
+                                            item.SourceUrl = file.InnerText;
                                         break;
 
                                     case "x86":
                                     case "32bit":
                                         if (!Environment.Is64BitOperatingSystem)
-                                            knode.SourceUrl = file.InnerText;
+                                            item.SourceUrl = file.InnerText;
                                         break;
 
                                     default:
-                                        knode.SourceUrl = file.InnerText;
+                                        item.SourceUrl = file.InnerText;
                                         break;
                                 }
                             }
                             else
                             {
-                                knode.SourceUrl = file.InnerText;
+                                item.SourceUrl = file.InnerText;
                             }
 
-                            if (knode.SourceUrl != "")
+                            if (item.SourceUrl != "")
                             {
-                                knode.ExpectedHash = file.Attributes["hash"] == null ? "" : file.Attributes["hash"].Value;
+                                item.ExpectedHash = file.Attributes["hash"] == null ? "" : file.Attributes["hash"].Value;
 
                                 if (file.Attributes["include"] != null)
                                 {
                                     if (file.Attributes["include"].Value == "service")
-                                        knode.Kind = InstallType.service;
+                                        item.Kind = InstallType.service;
                                     else if (file.Attributes["include"].Value == "startup")
-                                        knode.Kind = InstallType.startup;
+                                        item.Kind = InstallType.startup;
                                     else if (file.Attributes["include"].Value == "desktop")
-                                        knode.Kind = InstallType.desktop;
+                                        item.Kind = InstallType.desktop;
                                     else if (file.Attributes["include"].Value == "certificate")
-                                        knode.Kind = InstallType.certificate;
+                                        item.Kind = InstallType.certificate;
                                     else if (file.Attributes["include"].Value.StartsWith("run"))
                                     {
-                                        knode.Kind = InstallType.run;
+                                        item.Kind = InstallType.run;
                                         string[] stropts = file.Attributes["include"].Value.Split(';');
                                         if (stropts.Length > 1)
-                                            knode.Arguments = stropts[1];
+                                            item.Arguments = stropts[1];
                                         else
-                                            knode.Arguments = "";
+                                            item.Arguments = "";
                                     }
                                     else
-                                        knode.Kind = InstallType.copy;
+                                        item.Kind = InstallType.copy;
                                 }
                                 else
-                                    knode.Kind = InstallType.copy;                                    
+                                    item.Kind = InstallType.copy;                                    
 
                                 if (file.Attributes["destination_subfolder"] != null)
                                 {
-                                    knode.SubFolder = file.Attributes["destination_subfolder"].Value;
+                                    item.SubFolder = file.Attributes["destination_subfolder"].Value;
                                 }
 
-                                knode.Size = file.Attributes["size"] == null ? 0 : Convert.ToInt64(file.Attributes["size"].Value);
-                                currentApp.TotalSize += knode.Size;
-                                currentApp.Items.Add(knode);
+                                item.Size = file.Attributes["size"] == null ? 0 : Convert.ToInt64(file.Attributes["size"].Value);
+                                currentApp.TotalSize += item.Size;
+                                currentApp.Items.Add(item);
                             }
                         }
                     }
@@ -621,18 +621,18 @@ namespace Installer
         {
             try
             {
-                IWshRuntimeLibrary.WshShell windir = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F935DC22-1CF0-11D0-ADB9-00C04FD58A0B")));
+                IWshRuntimeLibrary.WshShell shell = (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F935DC22-1CF0-11D0-ADB9-00C04FD58A0B")));
 
-                string dir;
+                string shortcutPath;
                 if (node.Kind == InstallType.startup)
-                    dir = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\" + Path.GetFileNameWithoutExtension(filePath) + ".lnk";
+                    shortcutPath = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\" + Path.GetFileNameWithoutExtension(filePath) + ".lnk";
                 else
-                    dir = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory) + "\\" + Path.GetFileNameWithoutExtension(filePath) + ".lnk";
+                    shortcutPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory) + "\\" + Path.GetFileNameWithoutExtension(filePath) + ".lnk";
 
-                if (File.Exists(dir))
-                    File.Delete(dir);
+                if (File.Exists(shortcutPath))
+                    File.Delete(shortcutPath);
 
-                IWshRuntimeLibrary.IWshShortcut link = (IWshRuntimeLibrary.IWshShortcut)windir.CreateShortcut(dir);
+                IWshRuntimeLibrary.IWshShortcut link = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(shortcutPath);
                 link.WorkingDirectory = Path.GetDirectoryName(filePath);
                 link.Description = Path.GetFileName(filePath);
                 link.TargetPath = filePath;
