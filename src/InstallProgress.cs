@@ -53,9 +53,9 @@ namespace Installer
             public string AppName;
             public string DisplayName;
             public string RegistryKeyPath;
-            public bool UsesFileList;
+            public bool UsesIncludeList;
             public long TotalSize;
-            public string HelpText;
+            public string UninstallString;
             public List<InstallItem> Items;
         }
 
@@ -201,7 +201,7 @@ namespace Installer
                     currentApp.RegistryKeyPath = node.Attributes["uninstall"] == null ? defaultReg + currentApp.AppName : node.Attributes["uninstall"].Value;
                     if (!Environment.Is64BitOperatingSystem)
                         currentApp.RegistryKeyPath = Regex.Replace(currentApp.RegistryKeyPath, @"\\Wow6432Node", "", RegexOptions.IgnoreCase);
-                    currentApp.HelpText = node.SelectSingleNode("serial") == null ? "" : node.SelectSingleNode("serial").InnerText;
+                    currentApp.UninstallString = node.SelectSingleNode("serial") == null ? "" : node.SelectSingleNode("serial").InnerText;
 
                     currentApp.TargetDirectory = installPath + (node.Attributes["destination_folder"] == null ? currentApp.AppName : node.Attributes["destination_folder"].Value) + "\\";
                     currentApp.TargetDirectory = currentApp.TargetDirectory.Replace(@"\\", @"\");
@@ -210,7 +210,7 @@ namespace Installer
                     currentApp.TotalSize = 0;
                     if (node.SelectNodes("include") != null && node.SelectNodes("include").Count > 0)
                     {
-                        currentApp.UsesFileList = true;
+                        currentApp.UsesIncludeList = true;
                         foreach (XmlNode include in node.SelectNodes("include"))
                         {
                             InstallItem item = new InstallItem();
@@ -275,7 +275,7 @@ namespace Installer
                     }
                     else
                     {
-                        currentApp.UsesFileList = false;
+                        currentApp.UsesIncludeList = false;
                         foreach (XmlNode file in node.SelectNodes("file"))
                         {
                             InstallItem item = new InstallItem();
@@ -380,7 +380,7 @@ namespace Installer
                     {
                         installCount = 0;
 
-                        if (!ins.UsesFileList)
+                        if (!ins.UsesIncludeList)
                         {
                             if (!Directory.Exists(ins.TargetDirectory))
                                 Directory.CreateDirectory(ins.TargetDirectory);
@@ -390,7 +390,7 @@ namespace Installer
                                 uninstall = Registry.LocalMachine.CreateSubKey(ins.RegistryKeyPath);
                             uninstall.SetValue("DisplayName", ins.DisplayName);
                             uninstall.SetValue("InstallLocation", ins.TargetDirectory);
-                            uninstall.SetValue("UninstallString", ins.HelpText);
+                            uninstall.SetValue("UninstallString", ins.UninstallString);
                             uninstall.Close();
                         }
 
