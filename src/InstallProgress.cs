@@ -171,8 +171,7 @@ namespace Installer
                     }
                     catch { }
                 };
-                Uri URL = new Uri(url);
-                wb.DownloadFileAsync(URL, dstFilename);
+                wb.DownloadFileAsync(new Uri(url), dstFilename);
                 while (wb.IsBusy)
                 {
                     Thread.Sleep(100);
@@ -183,8 +182,6 @@ namespace Installer
             {
                 wb.Dispose();
             }
-
-            return;
         }
 
         private bool readAppList()
